@@ -1,0 +1,116 @@
+/*
+ * Stand-in of the game's map and clock (Verse): the map's lister of things and its pawns, the
+ * tick, long events and the random source.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+
+namespace Verse
+{
+    public class Map
+    {
+        public IntVec3 Size = new IntVec3(30, 1, 30);
+        public ListerThings listerThings = new ListerThings();
+        public MapPawns mapPawns;
+        /// <summary>Each reserved thing with the pawn holding it.</summary>
+        public Dictionary<Thing, Pawn> reservations = new Dictionary<Thing, Pawn>();
+
+        public Map() { mapPawns = new MapPawns(this); }
+
+        public bool InBounds(IntVec3 c) => c.x >= 0 && c.z >= 0 && c.x < Size.x && c.z < Size.z;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void MapPostTick()
+        {
+        }
+    }
+
+    public class ListerThings
+    {
+        public List<Thing> AllThings = new List<Thing>();
+
+        public void Add(Thing t) { AllThings.Add(t); }
+        public void Remove(Thing t) { AllThings.Remove(t); }
+
+        public List<Thing> ThingsInGroup(ThingRequestGroup group) => AllThings.Where(t =>
+            group == ThingRequestGroup.Everything ||
+            group == ThingRequestGroup.Corpse && t is Corpse ||
+            group == ThingRequestGroup.Pawn && t is Pawn).ToList();
+    }
+
+    public class MapPawns
+    {
+        private readonly Map map;
+        public MapPawns(Map map) { this.map = map; }
+
+        /// <summary>Living colonists standing on the map.</summary>
+        public List<Pawn> FreeColonists => map.listerThings.AllThings.OfType<Pawn>().Where(p => p.IsColonist && !p.Dead).ToList();
+    }
+
+    public class TickManager
+    {
+        public int TicksGame;
+
+        /// <summary>The clock moves on, every spawned ticking thing ticks, then the map.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void DoSingleTick()
+        {
+            TicksGame++;
+            Map map = Find.CurrentMap;
+            foreach (Thing t in map.listerThings.AllThings.ToList())
+                if (t.Spawned && t.def.tickerType == TickerType.Normal) t.Tick();
+            map.MapPostTick();
+        }
+    }
+
+    public static class Find
+    {
+        public static TickManager TickManager = new TickManager();
+        public static Map CurrentMap = new Map();
+        public static WindowStack WindowStack = new WindowStack();
+
+        /// <summary>What starting a new game does: a fresh map and clock.</summary>
+        public static void NewGame()
+        {
+            TickManager = new TickManager();
+            CurrentMap = new Map();
+            WindowStack = new WindowStack();
+        }
+    }
+
+    public static class LongEventHandler
+    {
+        private static bool running;
+        private static readonly List<Action> toExecuteWhenFinished = new List<Action>();
+
+        /// <summary>Waits for the running long event to end; with none running it runs at once.</summary>
+        public static void ExecuteWhenFinished(Action action)
+        {
+            if (running) toExecuteWhenFinished.Add(action);
+            else action();
+        }
+
+        /// <summary>Runs a long event (loading), then what it queued.</summary>
+        public static void QueueLongEvent(Action action)
+        {
+            running = true;
+            try { action(); }
+            finally { running = false; }
+            List<Action> queued = toExecuteWhenFinished.ToList();
+            toExecuteWhenFinished.Clear();
+            foreach (Action a in queued) a();
+        }
+    }
+
+    public static class Rand
+    {
+        private static readonly Random random = new Random();
+
+        public static float Value => (float)random.NextDouble();
+
+        /// <summary>From min inclusive to max exclusive.</summary>
+        public static int Range(int min, int max) => random.Next(min, max);
+    }
+}

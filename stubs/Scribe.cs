@@ -1,0 +1,169 @@
+/*
+ * Stand-in of the game's saving and loading (Verse): Scribe writes and reads XML in the passes
+ * the game uses (saving; loading the values, then a post-load pass), and the game's save and load
+ * of the map.
+ */
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace Verse
+{
+    public enum LoadSaveMode { Inactive, Saving, LoadingVars, ResolvingCrossRefs, PostLoadInit }
+
+    public interface IExposable
+    {
+        void ExposeData();
+    }
+
+    public static class Scribe
+    {
+        public static LoadSaveMode mode;
+        internal static XElement curParent;
+
+        public static void InitSaving(string rootElementName)
+        {
+            mode = LoadSaveMode.Saving;
+            curParent = new XElement(rootElementName);
+        }
+
+        public static void FinalizeSaving(string filePath)
+        {
+            curParent.Save(filePath);
+            mode = LoadSaveMode.Inactive;
+            curParent = null;
+        }
+
+        public static void InitLoading(string filePath)
+        {
+            curParent = XElement.Load(filePath);
+            mode = LoadSaveMode.LoadingVars;
+        }
+
+        internal static void Expose(XElement node, IExposable obj)
+        {
+            XElement parent = curParent;
+            curParent = node;
+            try { obj.ExposeData(); }
+            finally { curParent = parent; }
+        }
+
+        /// <summary>Saves obj under a new node that names its class.</summary>
+        internal static void SaveDeep(string label, IExposable obj)
+        {
+            XElement node = new XElement(label, new XAttribute("Class", obj.GetType().FullName));
+            curParent.Add(node);
+            Expose(node, obj);
+        }
+
+        /// <summary>Builds an object of the class the node names and loads it from the node.</summary>
+        internal static object LoadDeep(XElement node)
+        {
+            IExposable obj = (IExposable)Activator.CreateInstance(GenTypes.GetTypeInAnyAssembly(node.Attribute("Class").Value), true);
+            Expose(node, obj);
+            return obj;
+        }
+    }
+
+    public static class Scribe_Values
+    {
+        public static void Look<T>(ref T value, string label, T defaultValue = default, bool forceSave = false)
+        {
+            if (Scribe.mode == LoadSaveMode.Saving)
+            {
+                if (forceSave || !Equals(value, defaultValue))
+                    Scribe.curParent.Add(new XElement(label, Convert.ToString(value, CultureInfo.InvariantCulture)));
+            }
+            else if (Scribe.mode == LoadSaveMode.LoadingVars)
+            {
+                XElement node = Scribe.curParent.Element(label);
+                value = node == null ? defaultValue : (T)ParseHelper.FromString(node.Value, typeof(T));
+            }
+        }
+    }
+
+    public static class Scribe_Deep
+    {
+        public static void Look<T>(ref T target, string label, params object[] ctorArgs)
+        {
+            if (Scribe.mode == LoadSaveMode.Saving)
+            {
+                if (target != null) Scribe.SaveDeep(label, (IExposable)target);
+            }
+            else if (Scribe.mode == LoadSaveMode.LoadingVars)
+            {
+                XElement node = Scribe.curParent.Element(label);
+                target = node == null ? default : (T)Scribe.LoadDeep(node);
+            }
+            else if (Scribe.mode == LoadSaveMode.PostLoadInit && target != null)
+            {
+                Scribe.Expose(Scribe.curParent.Element(label), (IExposable)target);
+            }
+        }
+    }
+
+    public static class Scribe_Collections
+    {
+        /// <summary>A list of deep-saved items, one li node each.</summary>
+        public static void Look<T>(ref List<T> list, string label) where T : IExposable
+        {
+            if (Scribe.mode == LoadSaveMode.Saving)
+            {
+                XElement node = new XElement(label);
+                Scribe.curParent.Add(node);
+                XElement parent = Scribe.curParent;
+                Scribe.curParent = node;
+                foreach (T item in list) Scribe.SaveDeep("li", item);
+                Scribe.curParent = parent;
+            }
+            else if (Scribe.mode == LoadSaveMode.LoadingVars)
+            {
+                list = (Scribe.curParent.Element(label)?.Elements("li") ?? Enumerable.Empty<XElement>()).Select(li => (T)Scribe.LoadDeep(li)).ToList();
+            }
+            else if (Scribe.mode == LoadSaveMode.PostLoadInit)
+            {
+                List<XElement> nodes = Scribe.curParent.Element(label).Elements("li").ToList();
+                for (int i = 0; i < list.Count; i++) Scribe.Expose(nodes[i], list[i]);
+            }
+        }
+    }
+
+    public static class GameDataSaveLoader
+    {
+        /// <summary>Saves the clock and every thing on the map.</summary>
+        public static void SaveGame(string fileName)
+        {
+            Scribe.InitSaving("savegame");
+            ExposeGame();
+            Scribe.FinalizeSaving(fileName);
+        }
+
+        /// <summary>
+        /// Starts a new game from the file: the things are loaded, get their post-load pass, and
+        /// are spawned again; then what they queued to run when loading is finished runs.
+        /// </summary>
+        public static void LoadGame(string fileName)
+        {
+            Find.NewGame();
+            LongEventHandler.QueueLongEvent(() =>
+            {
+                Scribe.InitLoading(fileName);
+                List<Thing> things = ExposeGame();
+                Scribe.mode = LoadSaveMode.PostLoadInit;
+                ExposeGame(things);
+                Scribe.mode = LoadSaveMode.Inactive;
+                foreach (Thing thing in things) GenSpawn.Spawn(thing, thing.Position, Find.CurrentMap, true);
+            });
+        }
+
+        private static List<Thing> ExposeGame(List<Thing> things = null)
+        {
+            Scribe_Values.Look(ref Find.TickManager.TicksGame, "ticksGame");
+            if (things == null) things = Find.CurrentMap.listerThings.AllThings.ToList();
+            Scribe_Collections.Look(ref things, "things");
+            return things;
+        }
+    }
+}
