@@ -1,8 +1,4 @@
-/*
- * The start: does the game's part around the mod. Loads the mod folder through the stand-in of
- * the game, makes a map, then reads the player's commands from standard input, one a line, and
- * prints what the game would show.
- */
+// The start: loads the mod through the stand-in of the game, then reads commands.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,57 +11,57 @@ namespace Example
     public static class Program
     {
         private static readonly Dictionary<string, Pawn> pawns = new Dictionary<string, Pawn>();
-        private static Mod mod;
+        private static FloatMenu shownMenu;
 
         public static void Main(string[] args)
         {
-            string root = args.Length > 0 ? args[0] : FindModFolder();
-            ModContentPack pack = LoadedModManager.LoadMod(root);
-            mod = LoadedModManager.ModHandles.FirstOrDefault();
-            Console.WriteLine($"Loaded {pack.Name} ({pack.PackageId}) from {Path.GetFullPath(root)}");
+            DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (args.Length == 0 && !File.Exists(Path.Combine(dir.FullName, "About", "About.xml"))) dir = dir.Parent;
+            ModContentPack pack = LoadedModManager.LoadMod(args.Length > 0 ? args[0] : dir.FullName);
+            Console.WriteLine($"Loaded {pack.Name} from {pack.RootDir}");
             string line;
             while ((line = Console.ReadLine()) != null)
             {
-                string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                if (words.Length == 0) continue;
+                string[] w = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (w.Length == 0) continue;
                 Console.WriteLine("> " + line);
-                try { Run(words); }
+                try { Run(w, Find.CurrentMap); }
                 catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
                 {
                     Console.WriteLine($"Cannot do '{line}': {e.Message}");
                 }
+                FloatMenu menu = Find.WindowStack.Windows.OfType<FloatMenu>().LastOrDefault();
+                if (menu == null || menu == shownMenu) continue;
+                shownMenu = menu;
+                for (int i = 0; i < menu.options.Count; i++) Console.WriteLine($"{i + 1}. {menu.options[i].Label}");
             }
         }
 
-        /// <summary>The first folder upwards from the program that holds About/About.xml.</summary>
-        private static string FindModFolder()
+        private static void Run(string[] w, Map map)
         {
-            DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "About", "About.xml"))) dir = dir.Parent;
-            return dir?.FullName ?? ".";
-        }
-
-        private static void Run(string[] w)
-        {
-            Map map = Find.CurrentMap;
             ThingWithComps capsule = map.listerThings.AllThings.FirstOrDefault(t => t.def.defName == "PelleVex_Capsule") as ThingWithComps;
+            if (capsule == null && "refuel charge menu inspect gizmos click".Split(' ').Contains(w[0]))
+            {
+                Console.WriteLine("There is no capsule; spawn PelleVex_Capsule first");
+                return;
+            }
+            Dialog_ModSettings window = Find.WindowStack.Windows.OfType<Dialog_ModSettings>().LastOrDefault();
             switch (w[0])
             {
                 case "colonist":
+                case "spawn":
+                    ThingDef def = DefDatabase<ThingDef>.GetNamed(w[0] == "spawn" ? w[1] : "Human", false);
+                    if (def == null) { Console.WriteLine($"No thing named {w[1]}"); break; }
                     CellFinder.TryFindRandomSpawnCellForPawnNear(new IntVec3(15, 0, 15), map, out IntVec3 cell, 10);
-                    Pawn pawn = (Pawn)ThingMaker.MakeThing(ThingDef.Named("Human"));
-                    pawn.Name = w[1];
-                    pawn.IsColonist = true;
-                    pawns[pawn.Name] = pawn;
-                    GenSpawn.Spawn(pawn, cell, map);
-                    Console.WriteLine($"{pawn.Name} arrives at {cell}");
+                    Thing thing = ThingMaker.MakeThing(def);
+                    if (thing is Pawn pawn) { pawn.Name = w[1]; pawn.IsColonist = true; pawns[w[1]] = pawn; }
+                    GenSpawn.Spawn(thing, cell, map);
+                    Console.WriteLine($"{thing.LabelShort} at {cell}");
                     break;
                 case "hediff":
-                    Pawn target = PawnNamed(w[1]);
-                    HediffDef def = DefDatabase<HediffDef>.GetNamed(w[2], false);
-                    if (target == null) break;
-                    if (def == null) Console.WriteLine($"No hediff named {w[2]}");
-                    else target.health.AddHediff(def);
+                    HediffDef hediff = DefDatabase<HediffDef>.GetNamed(w[2], false);
+                    if (hediff == null) Console.WriteLine($"No hediff named {w[2]}");
+                    else PawnNamed(w[1])?.health.AddHediff(hediff);
                     break;
                 case "kill":
                     PawnNamed(w[1])?.Kill(null);
@@ -77,21 +73,17 @@ namespace Example
                     Pawn butcher = PawnNamed(w[2]);
                     if (butcher != null) CorpseOf(w[1])?.Butcher(butcher);
                     break;
-                case "spawn":
-                    ThingDef thingDef = DefDatabase<ThingDef>.GetNamed(w[1], false);
-                    if (thingDef == null) { Console.WriteLine($"No thing named {w[1]}"); break; }
-                    CellFinder.TryFindRandomSpawnCellForPawnNear(new IntVec3(15, 0, 15), map, out IntVec3 spot, 10);
-                    GenSpawn.Spawn(ThingMaker.MakeThing(thingDef), spot, map);
-                    Console.WriteLine($"{thingDef.defName} spawned at {spot}");
-                    break;
                 case "refuel":
+                    capsule.GetComp<CompRefuelable>().Refuel(float.Parse(w[1]));
+                    break;
                 case "charge":
+                    capsule.GetComp<CompPowerBattery>().AddEnergy(float.Parse(w[1]));
+                    break;
                 case "menu":
-                case "inspect":
-                case "gizmos":
-                case "click":
-                    if (capsule == null) Console.WriteLine("There is no capsule; spawn PelleVex_Capsule first");
-                    else RunCapsule(capsule, w);
+                    Pawn selPawn = PawnNamed(w[1]);
+                    List<FloatMenuOption> options = selPawn == null ? null : capsule.GetFloatMenuOptions(selPawn).ToList();
+                    if (options?.Count == 0) Console.WriteLine($"No options for {w[1]}");
+                    else if (options != null) Find.WindowStack.Add(new FloatMenu(options));
                     break;
                 case "choose":
                     FloatMenu menu = Find.WindowStack.Windows.OfType<FloatMenu>().LastOrDefault();
@@ -99,24 +91,40 @@ namespace Example
                     menu.Close();
                     menu.options[int.Parse(w[1]) - 1].action();
                     break;
+                case "inspect":
+                    Console.WriteLine($"{capsule.GetInspectString()}\nGraphic: {capsule.Graphic.path}");
+                    break;
+                case "gizmos":
+                    int n = 0;
+                    foreach (Command c in capsule.GetGizmos().OfType<Command>()) Console.WriteLine($"{++n}. {c.defaultLabel} ({c.icon?.name})");
+                    break;
+                case "click":
+                    capsule.GetGizmos().OfType<Command>().ElementAt(int.Parse(w[1]) - 1).ProcessInput();
+                    break;
                 case "settings":
-                    Find.WindowStack.Add(new Dialog_ModSettings(mod));
-                    Console.WriteLine($"[{mod.SettingsCategory()}]\n{Find.WindowStack.Windows.Last().Text}");
+                    Mod mod = LoadedModManager.ModHandles[0];
+                    Find.WindowStack.Add(window = new Dialog_ModSettings(mod));
+                    Console.WriteLine($"[{mod.SettingsCategory()}]\n{window.Text}");
                     break;
                 case "toggle":
-                    Dialog_ModSettings window = Find.WindowStack.Windows.OfType<Dialog_ModSettings>().LastOrDefault();
-                    if (window == null) { Console.WriteLine("The settings window is not open; type settings first"); break; }
+                    if (window == null) { Console.WriteLine("Type settings first"); break; }
                     window.Click(window.Text.Split('\n').First(l => l.StartsWith("[")).Substring(4));
                     Console.WriteLine(window.Text);
                     window.Close();
-                    Console.WriteLine($"Settings written to {Directory.GetFiles(GenFilePaths.ConfigFolderPath, "Mod_*.xml").First()}");
+                    Console.WriteLine($"Written to {Directory.GetFiles(GenFilePaths.ConfigFolderPath, "Mod_*.xml")[0]}");
                     break;
                 case "tick":
                     for (int i = int.Parse(w[1]); i > 0; i--) Find.TickManager.DoSingleTick();
                     Console.WriteLine($"Tick {Find.TickManager.TicksGame}");
                     break;
                 case "status":
-                    Status(map);
+                    PawnNamed("");
+                    foreach (Pawn p in pawns.Values)
+                    {
+                        string state = p.Spawned ? $"spawned at {p.Position}" : !p.Dead ? "alive, not on the map" : p.Corpse?.Spawned == true ? $"dead, corpse at {p.Corpse.Position}" : "dead, no corpse";
+                        Console.WriteLine($"{p.Name}: {state}; hediffs: [{string.Join(", ", p.health.hediffSet.hediffs.Select(h => h.def.defName))}]; memories: [{string.Join(", ", p.needs.mood.thoughts.memories.Memories.Select(m => m.defName))}]");
+                    }
+                    foreach (Thing t in map.listerThings.AllThings.Where(t => !(t is Pawn))) Console.WriteLine($"{t.def.defName} x{t.stackCount} at {t.Position}");
                     break;
                 case "save":
                     GameDataSaveLoader.SaveGame(w[1]);
@@ -131,86 +139,27 @@ namespace Example
                     Console.WriteLine($"Unknown command {w[0]}");
                     break;
             }
-            ShowFloatMenu();
         }
 
-        private static void RunCapsule(ThingWithComps capsule, string[] w)
-        {
-            List<Gizmo> gizmos = capsule.GetGizmos().ToList();
-            switch (w[0])
-            {
-                case "refuel":
-                    capsule.GetComp<CompRefuelable>().Refuel(float.Parse(w[1]));
-                    break;
-                case "charge":
-                    capsule.GetComp<CompPowerBattery>().AddEnergy(float.Parse(w[1]));
-                    break;
-                case "menu":
-                    Pawn pawn = PawnNamed(w[1]);
-                    if (pawn == null) break;
-                    List<FloatMenuOption> options = capsule.GetFloatMenuOptions(pawn).ToList();
-                    if (options.Count == 0) Console.WriteLine($"No options for {pawn.Name}");
-                    else Find.WindowStack.Add(new FloatMenu(options));
-                    break;
-                case "inspect":
-                    Console.WriteLine($"{capsule.GetInspectString()}\nGraphic: {capsule.Graphic.path}");
-                    break;
-                case "gizmos":
-                    for (int i = 0; i < gizmos.Count; i++) Console.WriteLine($"{i + 1}. {((Command)gizmos[i]).defaultLabel}");
-                    break;
-                case "click":
-                    ((Command)gizmos[int.Parse(w[1]) - 1]).ProcessInput();
-                    break;
-            }
-        }
-
-        /// <summary>A float menu that has not been printed yet.</summary>
-        private static FloatMenu shownMenu;
-
-        private static void ShowFloatMenu()
-        {
-            FloatMenu menu = Find.WindowStack.Windows.OfType<FloatMenu>().LastOrDefault();
-            if (menu == null || menu == shownMenu) return;
-            shownMenu = menu;
-            for (int i = 0; i < menu.options.Count; i++) Console.WriteLine($"{i + 1}. {menu.options[i].Label}");
-        }
-
-        /// <summary>A pawn the player knows by name, or one found on the map or in a corpse.</summary>
+        /// <summary>A pawn the player has named, or one found on the map or in a corpse.</summary>
         private static Pawn PawnNamed(string name)
-        {
-            FindPawns();
-            if (pawns.TryGetValue(name, out Pawn pawn)) return pawn;
-            Console.WriteLine($"No pawn named {name}");
-            return null;
-        }
-
-        private static void FindPawns()
         {
             foreach (Thing t in Find.CurrentMap.listerThings.AllThings)
             {
                 Pawn p = t as Pawn ?? (t as Corpse)?.InnerPawn;
-                if (p?.Name != null) pawns[p.Name] = p;
+                if (p != null) pawns[p.Name] = p;
             }
+            if (pawns.TryGetValue(name, out Pawn pawn) || name == "") return pawn;
+            Console.WriteLine($"No pawn named {name}");
+            return null;
         }
 
         private static Corpse CorpseOf(string name)
         {
             Pawn pawn = PawnNamed(name);
-            if (pawn == null) return null;
-            if (pawn.Corpse == null || !pawn.Corpse.Spawned) Console.WriteLine($"{name} has no corpse on the map");
-            return pawn.Corpse?.Spawned == true ? pawn.Corpse : null;
-        }
-
-        private static void Status(Map map)
-        {
-            FindPawns();
-            foreach (Pawn p in pawns.Values)
-            {
-                string state = p.Spawned ? $"spawned at {p.Position}" : p.Dead ? (p.Corpse?.Spawned == true ? $"dead, corpse at {p.Corpse.Position}" : "dead, no corpse") : "alive, not on the map";
-                Console.WriteLine($"{p.Name}: {state}; hediffs: [{string.Join(", ", p.health.hediffSet.hediffs.Select(h => h.def.defName))}]; memories: [{string.Join(", ", p.needs.mood.thoughts.memories.Memories.Select(m => m.defName))}]");
-            }
-            foreach (Thing t in map.listerThings.AllThings.Where(t => !(t is Pawn)))
-                Console.WriteLine($"{t.def.defName} x{t.stackCount} at {t.Position}");
+            if (pawn == null || pawn.Corpse?.Spawned == true) return pawn?.Corpse;
+            Console.WriteLine($"{name} has no corpse on the map");
+            return null;
         }
     }
 }

@@ -257,6 +257,19 @@ namespace PelleVex
             }
         }
 
+        /// <summary>
+        /// One button: while idle it lists the colonists who may enter, while someone is inside it
+        /// lets them out early.
+        /// </summary>
+        public override IEnumerable<Gizmo> CompGetGizmosExtra()
+        {
+            foreach (Gizmo g in base.CompGetGizmosExtra()) yield return g;
+            if (active)
+                yield return new Command_Action { defaultLabel = "Выйти досрочно", icon = iconExit, action = ExitCapsuleSafe };
+            else
+                yield return new Command_Action { defaultLabel = "Заселить капсулу", icon = iconEnter, action = AssignPawnSafe };
+        }
+
         private void ExitCapsuleSafe()
         {
             ReleasePawn(true);

@@ -1,9 +1,9 @@
 /*
  * Makes a flesh piece carry a dead pawn and regrow it. The butcher postfix calls StorePawn, which
  * stores the pawn and the current tick. CompTick removes the piece if the pawn is alive again by
- * other means. Otherwise, once 5000 ticks have passed, it destroys the piece, rebuilds the pawn's
- * conditions around a fresh crown, spawns the pawn where the piece lay, and gives colonists a
- * memory. The pawn, the start tick and the started flag are saved with the piece.
+ * other means. Otherwise, once 5000 ticks have passed, it destroys the piece, brings the pawn back
+ * to life with its conditions rebuilt around a fresh crown, spawns it where the piece lay, and
+ * gives colonists a memory. The pawn, the start tick and the started flag are saved with the piece.
  */
 using System.Collections.Generic;
 using RimWorld;
@@ -69,6 +69,7 @@ namespace PelleVex
 
                 // Полное воскрешение пешки
                 savedPawn.health.hediffSet.hediffs.Clear(); // Удаляем все старые болезни
+                ResurrectionUtility.TryResurrect(savedPawn);
                 // A new crown is added, and saved crowns are skipped in the loop below, so the
                 // pawn ends up with a single crown. The kept implants are re-added as the same
                 // objects.

@@ -2,9 +2,9 @@
  * Spawns a PelleVex_FleshPiece that holds a dead pawn when that pawn carried the
  * PelleVex_CrownOfEvolution hediff and leaves no corpse. A prefix on Pawn.Kill stores the pawn, its
  * map and its position in the shared records dictionary. A postfix on every game tick polls those
- * records every 30 ticks, drops any whose corpse exists, and otherwise spawns the flesh piece 120
- * or more ticks after death. A separate prefix on Corpse.Destroy spawns the flesh piece at once
- * for corpses removed with DestroyMode.Vanish, unless the corpse ID is in
+ * records every 30 ticks, drops any whose corpse or flesh piece exists, and otherwise spawns the
+ * flesh piece 120 or more ticks after death. A separate prefix on Corpse.Destroy spawns the
+ * flesh piece at once for corpses removed with DestroyMode.Vanish, unless the corpse ID is in
  * HarmonyPatch_ButcherCrown.butcheringCorpses.
  */
 using Verse;
@@ -132,9 +132,9 @@ namespace PelleVex
                 var dr = kvp.Value;
                 int elapsed = Find.TickManager.TicksGame - dr.deathTick;
 
-                // A corpse found at any check ends the record, whether or not the flesh piece has
-                // spawned.
-                if (HasCorpse(dr))
+                // A corpse, or a flesh piece already holding the pawn, found at any check ends the
+                // record, whether or not this record's flesh piece has spawned.
+                if (HasCorpse(dr) || HasFleshPiece(dr))
                 {
                     toRemove.Add(kvp.Key);
                     continue;

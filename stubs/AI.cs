@@ -1,18 +1,15 @@
-/*
- * Stand-in of the game's jobs (Verse.AI): a job tracker that runs a job driver's toils one by one,
- * a goto toil that walks one cell a tick, and fail conditions checked every tick.
- */
+// Stand-in of the game's jobs (Verse.AI): toils run one by one; a goto toil walks a cell a tick.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace Verse.AI
 {
-    public enum TargetIndex { None, A, B, C }
+    public enum TargetIndex { None, A }
 
-    public enum PathEndMode { None, OnCell, Touch, InteractionCell }
+    public enum PathEndMode { None, InteractionCell }
 
-    public enum ToilCompleteMode { Undefined, Instant, PatherArrival, Never }
+    public enum ToilCompleteMode { Instant, PatherArrival }
 
     public struct LocalTargetInfo
     {
@@ -65,7 +62,6 @@ namespace Verse.AI
             ReadyForNextToil();
         }
 
-        /// <summary>Starts the next toil, running on at once past instant ones; after the last the job ends.</summary>
         public void ReadyForNextToil()
         {
             curToilIndex++;
@@ -102,7 +98,6 @@ namespace Verse.AI
 
     public static class Toils_Goto
     {
-        /// <summary>Walks one cell a tick towards the target and ends on arrival.</summary>
         public static Toil GotoThing(TargetIndex ind, PathEndMode peMode)
         {
             Toil toil = new Toil { defaultCompleteMode = ToilCompleteMode.PatherArrival };
@@ -144,7 +139,6 @@ namespace Verse.AI
             return true;
         }
 
-        /// <summary>Drops the job and whatever the pawn reserved for it.</summary>
         public void EndCurrentJob()
         {
             curJob = null;
@@ -163,7 +157,6 @@ namespace Verse.AI
 
 namespace Verse.AI.Group
 {
-    /// <summary>A group of pawns with a shared duty; the mod only names the namespace.</summary>
     public class Lord
     {
     }

@@ -1,7 +1,4 @@
-/*
- * Stand-in of the game's defs (Verse): the def types with the fields the mod's Defs use, and the
- * database they are looked up in by defName.
- */
+// Stand-in of the game's defs (Verse): the def types the Defs use, looked up by defName.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -14,19 +11,13 @@ namespace Verse
         public string label;
     }
 
-    /// <summary>Every def by type and defName.</summary>
     public static class DefDatabase
     {
-        internal static Dictionary<(Type, string), Def> all = new Dictionary<(Type, string), Def>();
+        private static readonly List<Def> all = new List<Def>();
 
-        public static void Add(Def def) { all[(def.GetType(), def.defName)] = def; }
+        public static void Add(Def def) { all.Add(def); }
 
-        public static Def Get(Type type, string defName)
-        {
-            foreach (var entry in all)
-                if (entry.Key.Item2 == defName && type.IsAssignableFrom(entry.Key.Item1)) return entry.Value;
-            return null;
-        }
+        public static Def Get(Type type, string defName) => all.Find(d => d.defName == defName && type.IsInstanceOfType(d));
     }
 
     public static class DefDatabase<T> where T : Def
@@ -46,7 +37,6 @@ namespace Verse
         public GraphicData graphicData;
         public IntVec3 interactionCellOffset;
         public List<CompProperties> comps = new List<CompProperties>();
-        /// <summary>For a race: the corpse it leaves and what butchering that corpse gives.</summary>
         public ThingDef corpseDef;
         public List<ThingDefCountClass> butcherProducts = new List<ThingDefCountClass>();
 

@@ -1,7 +1,4 @@
-/*
- * Stand-in of the game's health (Verse): hediffs with their comps, a pawn's set of them, and death
- * when a hediff reaches its lethal severity.
- */
+// Stand-in of the game's health (Verse): hediffs, their comps, death at lethal severity.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +9,6 @@ namespace Verse
     {
         public Type hediffClass = typeof(HediffWithComps);
         public float initialSeverity = 0.5f;
-        /// <summary>At or above this severity the pawn dies; -1 means never.</summary>
         public float lethalSeverity = -1f;
         public List<HediffCompProperties> comps = new List<HediffCompProperties>();
 
@@ -24,11 +20,10 @@ namespace Verse
         public HediffDef def;
         public Pawn pawn;
         public float Severity;
-        public int ageTicks;
 
         public virtual bool ShouldRemove => false;
         public virtual void PostMake() { }
-        public virtual void Tick() { ageTicks++; }
+        public virtual void Tick() { }
         public virtual void PostRemoved() { }
 
         public virtual void ExposeData()
@@ -36,7 +31,6 @@ namespace Verse
             string defName = def?.defName;
             Scribe_Values.Look(ref defName, "def");
             Scribe_Values.Look(ref Severity, "severity");
-            Scribe_Values.Look(ref ageTicks, "ageTicks");
             if (Scribe.mode == LoadSaveMode.LoadingVars) def = HediffDef.Named(defName);
         }
     }
@@ -62,7 +56,6 @@ namespace Verse
 
         public override void Tick()
         {
-            base.Tick();
             float severityAdjustment = 0f;
             foreach (HediffComp comp in comps) comp.CompPostTick(ref severityAdjustment);
             Severity += severityAdjustment;
@@ -116,7 +109,6 @@ namespace Verse
         public HediffCompProperties_Disappears() { compClass = typeof(HediffComp_Disappears); }
     }
 
-    /// <summary>Counts down from a random time in its range and then removes its hediff.</summary>
     public class HediffComp_Disappears : HediffComp
     {
         public int ticksToDisappear;
@@ -175,7 +167,6 @@ namespace Verse
             hediff.PostRemoved();
         }
 
-        /// <summary>Each hediff ticks, then those whose comps say so are removed.</summary>
         public void HealthTick()
         {
             if (dead) return;

@@ -1,8 +1,4 @@
-/*
- * Stand-in of the game's mod loading (Verse): reads a mod folder's About, Assemblies and Defs
- * (after the game's own defs in Core.xml), builds the mod's Mod class and runs its static
- * constructors marked [StaticConstructorOnStartup].
- */
+// Stand-in of the game's mod loading (Verse): a mod folder's About, Assemblies and Defs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -52,7 +48,7 @@ namespace Verse
             LongEventHandler.QueueLongEvent(() =>
             {
                 RunningMods.Add(pack);
-                List<Type> types = Directory.GetFiles(Path.Combine(rootDir, "Assemblies"), "*.dll").SelectMany(f => TypesOf(LoadAssembly(f))).ToList();
+                List<Type> types = Directory.GetFiles(Path.Combine(rootDir, "Assemblies"), "*.dll").SelectMany(f => LoadAssembly(f).GetTypes()).ToList();
                 List<Action> resolvers = new List<Action>();
                 if (RunningMods.Count == 1)
                     using (Stream core = typeof(LoadedModManager).Assembly.GetManifestResourceStream("Core.xml"))
@@ -68,17 +64,10 @@ namespace Verse
             return pack;
         }
 
-        /// <summary>The copy already loaded or beside the program where there is one, else the file.</summary>
         private static Assembly LoadAssembly(string file)
         {
             try { return Assembly.Load(AssemblyName.GetAssemblyName(file)); }
             catch (FileNotFoundException) { return Assembly.LoadFrom(file); }
-        }
-
-        private static IEnumerable<Type> TypesOf(Assembly assembly)
-        {
-            try { return assembly.GetTypes(); }
-            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
         }
 
         private static void LoadDefs(XElement root, List<Action> resolvers)
@@ -91,10 +80,6 @@ namespace Verse
             }
         }
 
-        /// <summary>
-        /// Builds a value of the node's type (or of its Class attribute). Def references are
-        /// looked up by defName once every file is read; fields the type lacks are skipped.
-        /// </summary>
         private static object Parse(XElement node, Type type, List<Action> resolvers)
         {
             if (node.Attribute("Class") != null) type = GenTypes.GetTypeInAnyAssembly(node.Attribute("Class").Value);
@@ -131,10 +116,9 @@ namespace Verse
 
     public static class GenTypes
     {
-        /// <summary>A full name, or a short one in one of the game's namespaces.</summary>
         public static Type GetTypeInAnyAssembly(string name)
         {
-            foreach (string ns in new[] { "", "Verse.", "RimWorld.", "Verse.AI.", "UnityEngine." })
+            foreach (string ns in new[] { "", "Verse.", "RimWorld.", "Verse.AI." })
                 foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
                 {
                     Type type = assembly.GetType(ns + name);
@@ -146,7 +130,6 @@ namespace Verse
 
     public static class ParseHelper
     {
-        /// <summary>Plain values, enums, types, and vectors and ranges written (a, b, c) and a~b.</summary>
         public static object FromString(string str, Type type)
         {
             str = str.Trim();

@@ -1,7 +1,4 @@
-/*
- * Stand-in of the game's map and clock (Verse): the map's lister of things and its pawns, the
- * tick, long events and the random source.
- */
+// Stand-in of the game's map and clock (Verse): things, pawns, ticks and long events.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +11,6 @@ namespace Verse
         public IntVec3 Size = new IntVec3(30, 1, 30);
         public ListerThings listerThings = new ListerThings();
         public MapPawns mapPawns;
-        /// <summary>Each reserved thing with the pawn holding it.</summary>
         public Dictionary<Thing, Pawn> reservations = new Dictionary<Thing, Pawn>();
 
         public Map() { mapPawns = new MapPawns(this); }
@@ -31,29 +27,19 @@ namespace Verse
     {
         public List<Thing> AllThings = new List<Thing>();
 
-        public void Add(Thing t) { AllThings.Add(t); }
-        public void Remove(Thing t) { AllThings.Remove(t); }
-
-        public List<Thing> ThingsInGroup(ThingRequestGroup group) => AllThings.Where(t =>
-            group == ThingRequestGroup.Everything ||
-            group == ThingRequestGroup.Corpse && t is Corpse ||
-            group == ThingRequestGroup.Pawn && t is Pawn).ToList();
+        public List<Thing> ThingsInGroup(ThingRequestGroup group) => AllThings.Where(t => t is Corpse).ToList();
     }
 
     public class MapPawns
     {
         private readonly Map map;
         public MapPawns(Map map) { this.map = map; }
-
-        /// <summary>Living colonists standing on the map.</summary>
         public List<Pawn> FreeColonists => map.listerThings.AllThings.OfType<Pawn>().Where(p => p.IsColonist && !p.Dead).ToList();
     }
 
     public class TickManager
     {
         public int TicksGame;
-
-        /// <summary>The clock moves on, every spawned ticking thing ticks, then the map.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void DoSingleTick()
         {
@@ -70,8 +56,6 @@ namespace Verse
         public static TickManager TickManager = new TickManager();
         public static Map CurrentMap = new Map();
         public static WindowStack WindowStack = new WindowStack();
-
-        /// <summary>What starting a new game does: a fresh map and clock.</summary>
         public static void NewGame()
         {
             TickManager = new TickManager();
@@ -84,15 +68,12 @@ namespace Verse
     {
         private static bool running;
         private static readonly List<Action> toExecuteWhenFinished = new List<Action>();
-
-        /// <summary>Waits for the running long event to end; with none running it runs at once.</summary>
         public static void ExecuteWhenFinished(Action action)
         {
             if (running) toExecuteWhenFinished.Add(action);
             else action();
         }
 
-        /// <summary>Runs a long event (loading), then what it queued.</summary>
         public static void QueueLongEvent(Action action)
         {
             running = true;
@@ -109,8 +90,6 @@ namespace Verse
         private static readonly Random random = new Random();
 
         public static float Value => (float)random.NextDouble();
-
-        /// <summary>From min inclusive to max exclusive.</summary>
         public static int Range(int min, int max) => random.Next(min, max);
     }
 }

@@ -1,7 +1,4 @@
-/*
- * Stand-in of the game's RimWorld namespace: fuel and battery comps, thoughts and memories,
- * message types and resurrection.
- */
+// Stand-in of the game's RimWorld namespace: fuel, battery, memories, resurrection.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -22,8 +19,6 @@ namespace RimWorld
         public float Fuel => fuel;
 
         public void ConsumeFuel(float amount) { fuel = Math.Max(0f, fuel - amount); }
-
-        /// <summary>What a hauler does when it brings fuel; more than the capacity is not taken.</summary>
         public void Refuel(float amount) { fuel = Math.Min(Props.fuelCapacity, fuel + amount); }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -45,8 +40,6 @@ namespace RimWorld
         public float StoredEnergy => storedEnergy;
 
         public void DrawPower(float amount) { storedEnergy = Math.Max(0f, storedEnergy - amount); }
-
-        /// <summary>What the power grid does when it charges the battery, up to its maximum.</summary>
         public void AddEnergy(float amount) { storedEnergy = Math.Min(Props.storedEnergyMax, storedEnergy + amount); }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -95,9 +88,6 @@ namespace RimWorld
 
     public static class ResurrectionUtility
     {
-        /// <summary>
-        /// The pawn lives again; a spawned corpse is removed and the pawn stands where it lay.
-        /// </summary>
         public static bool TryResurrect(Pawn pawn)
         {
             if (!pawn.Dead) return false;

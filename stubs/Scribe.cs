@@ -1,8 +1,4 @@
-/*
- * Stand-in of the game's saving and loading (Verse): Scribe writes and reads XML in the passes
- * the game uses (saving; loading the values, then a post-load pass), and the game's save and load
- * of the map.
- */
+// Stand-in of the game's saving and loading (Verse): XML in the game's passes.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,7 +7,7 @@ using System.Xml.Linq;
 
 namespace Verse
 {
-    public enum LoadSaveMode { Inactive, Saving, LoadingVars, ResolvingCrossRefs, PostLoadInit }
+    public enum LoadSaveMode { Inactive, Saving, LoadingVars, PostLoadInit }
 
     public interface IExposable
     {
@@ -50,7 +46,6 @@ namespace Verse
             finally { curParent = parent; }
         }
 
-        /// <summary>Saves obj under a new node that names its class.</summary>
         internal static void SaveDeep(string label, IExposable obj)
         {
             XElement node = new XElement(label, new XAttribute("Class", obj.GetType().FullName));
@@ -58,7 +53,6 @@ namespace Verse
             Expose(node, obj);
         }
 
-        /// <summary>Builds an object of the class the node names and loads it from the node.</summary>
         internal static object LoadDeep(XElement node)
         {
             IExposable obj = (IExposable)Activator.CreateInstance(GenTypes.GetTypeInAnyAssembly(node.Attribute("Class").Value), true);
@@ -106,7 +100,6 @@ namespace Verse
 
     public static class Scribe_Collections
     {
-        /// <summary>A list of deep-saved items, one li node each.</summary>
         public static void Look<T>(ref List<T> list, string label) where T : IExposable
         {
             if (Scribe.mode == LoadSaveMode.Saving)
@@ -132,7 +125,6 @@ namespace Verse
 
     public static class GameDataSaveLoader
     {
-        /// <summary>Saves the clock and every thing on the map.</summary>
         public static void SaveGame(string fileName)
         {
             Scribe.InitSaving("savegame");
@@ -140,10 +132,6 @@ namespace Verse
             Scribe.FinalizeSaving(fileName);
         }
 
-        /// <summary>
-        /// Starts a new game from the file: the things are loaded, get their post-load pass, and
-        /// are spawned again; then what they queued to run when loading is finished runs.
-        /// </summary>
         public static void LoadGame(string fileName)
         {
             Find.NewGame();

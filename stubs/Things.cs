@@ -1,7 +1,4 @@
-/*
- * Stand-in of the game's things (Verse): things with ids, defs and positions, their comps,
- * buildings, pawns and corpses, and spawning, despawning and destroying them.
- */
+// Stand-in of the game's things (Verse): things, comps, pawns, corpses, spawning.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,11 +9,11 @@ using UnityEngine;
 
 namespace Verse
 {
-    public enum DestroyMode { Vanish, WillReplace, KillFinalize, Deconstruct, FailConstruction, Cancel, Refund }
+    public enum DestroyMode { Vanish, KillFinalize, Deconstruct }
 
     public enum TickerType { Never, Normal }
 
-    public enum ThingRequestGroup { Everything, Corpse, Pawn }
+    public enum ThingRequestGroup { Corpse }
 
     public struct DamageInfo
     {
@@ -61,12 +58,12 @@ namespace Verse
         public virtual void SpawnSetup(Map map, bool respawningAfterLoad)
         {
             this.map = map;
-            map.listerThings.Add(this);
+            map.listerThings.AllThings.Add(this);
         }
 
         public virtual void DeSpawn()
         {
-            map.listerThings.Remove(this);
+            map.listerThings.AllThings.Remove(this);
             map = null;
         }
 
@@ -133,7 +130,6 @@ namespace Verse
             foreach (ThingComp comp in comps) comp.CompTick();
         }
 
-        /// <summary>The comps' lines, empty ones left out.</summary>
         public override string GetInspectString() =>
             string.Join("\n", comps.Select(c => c.CompInspectStringExtra()).Where(s => !string.IsNullOrEmpty(s)));
 
@@ -195,10 +191,6 @@ namespace Verse
         public bool Dead => health.Dead;
         public string NameShortColored => Name;
         public override string LabelShort => Name;
-
-        /// <summary>
-        /// The pawn dies; on a map it leaves a corpse holding it where it stood.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Kill(DamageInfo? dinfo, Hediff exactCulprit = null)
         {
@@ -218,7 +210,6 @@ namespace Verse
             if (Spawned) DeSpawn();
         }
 
-        /// <summary>Fails while another pawn holds the target.</summary>
         public bool Reserve(LocalTargetInfo target, Job job, int maxPawns, int stackCount, Def layer, bool errorOnFailed)
         {
             Dictionary<Thing, Pawn> reservations = Find.CurrentMap.reservations;
@@ -257,7 +248,6 @@ namespace Verse
             base.Destroy(mode);
         }
 
-        /// <summary>The inner pawn's butcher products, each count times efficiency.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public IEnumerable<Thing> ButcherProducts(Pawn butcher, float efficiency)
         {
@@ -271,10 +261,6 @@ namespace Verse
             return products;
         }
 
-        /// <summary>
-        /// What a butcher's bill does: the products are placed where the corpse lay, then the
-        /// corpse vanishes.
-        /// </summary>
         public void Butcher(Pawn butcher)
         {
             foreach (Thing product in ButcherProducts(butcher, 1f)) GenSpawn.Spawn(product, Position, Map);
@@ -315,7 +301,6 @@ namespace Verse
 
     public static class CellFinder
     {
-        /// <summary>A random cell within the radius that is on the map and holds no building or pawn.</summary>
         public static bool TryFindRandomSpawnCellForPawnNear(IntVec3 root, Map map, out IntVec3 result, int firstTryWithRadius = 4)
         {
             List<IntVec3> cells = new List<IntVec3>();

@@ -1,8 +1,4 @@
-/*
- * Stand-in of the game's interface (Verse): windows keep the text they draw instead of painting
- * it, float menus and buttons keep their options, messages are kept and printed, and textures
- * and graphics are looked up as files of the loaded mod.
- */
+// Stand-in of the game's interface (Verse): windows keep the text they draw; messages print.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,8 +13,6 @@ namespace Verse
         internal static Window drawing;
         internal readonly List<string> lines = new List<string>();
         internal readonly HashSet<string> pendingClicks = new HashSet<string>();
-
-        /// <summary>What the last Draw put on the window, one line each.</summary>
         public string Text => string.Join("\n", lines);
 
         public virtual void DoWindowContents(Rect inRect) { }
@@ -28,11 +22,10 @@ namespace Verse
         {
             lines.Clear();
             drawing = this;
-            try { DoWindowContents(new Rect(0f, 0f, 600f, 400f)); }
+            try { DoWindowContents(default); }
             finally { drawing = null; }
         }
 
-        /// <summary>The player clicks the control with this label; it takes effect as the window redraws.</summary>
         public void Click(string label)
         {
             pendingClicks.Add(label);
@@ -74,7 +67,6 @@ namespace Verse
         public override void DoWindowContents(Rect inRect) { lines.AddRange(options.Select(o => o.Label)); }
     }
 
-    /// <summary>The mod's settings window; closing it writes the mod's settings to its config file.</summary>
     public class Dialog_ModSettings : Window
     {
         private readonly Mod mod;
@@ -119,7 +111,6 @@ namespace Verse
     public class Command : Gizmo
     {
         public string defaultLabel;
-        public string defaultDesc;
         public Texture2D icon;
 
         public virtual void ProcessInput() { }
@@ -142,15 +133,11 @@ namespace Verse
             Console.WriteLine($"Message ({def.defName}): {text}");
         }
 
-        public static void Message(string text, Thing lookTargets, MessageTypeDef def, bool historical = true)
-        {
-            Message(text, def, historical);
-        }
+        public static void Message(string text, Thing lookTargets, MessageTypeDef def, bool historical = true) => Message(text, def, historical);
     }
 
     public static class Log
     {
-        public static void Message(string text) { Console.WriteLine(text); }
         public static void Error(string text) { Console.WriteLine("Error: " + text); }
     }
 
@@ -158,15 +145,12 @@ namespace Verse
     {
         public static string ToStringTicksToPeriod(this int numTicks, bool allowSeconds = true, bool shortForm = false, bool canUseDecimals = true, bool allowYears = true, bool canUseDecimalsShortForm = false)
         {
-            if (numTicks >= 60000) return $"{numTicks / 60000f:0.#} days";
-            if (numTicks >= 2500) return $"{numTicks / 2500f:0.#} hours";
-            return $"{numTicks / 60} seconds";
+            return numTicks >= 60000 ? $"{numTicks / 60000f:0.#} days" : $"{numTicks / 2500f:0.#} hours";
         }
     }
 
     public static class ContentFinder<T> where T : class
     {
-        /// <summary>Textures/itemPath.png of a loaded mod, or null.</summary>
         public static T Get(string itemPath, bool reportFailure = true)
         {
             foreach (ModContentPack mod in LoadedModManager.RunningMods)
@@ -180,9 +164,6 @@ namespace Verse
     public class Graphic
     {
         public string path;
-        public Vector2 drawSize;
-        public Color color, colorTwo;
-        public Shader shader;
 
         public virtual void Init() { }
     }
@@ -194,7 +175,6 @@ namespace Verse
         public override void Init() { texture = ContentFinder<Texture2D>.Get(path); }
     }
 
-    /// <summary>One texture per direction: path_north, _east, _south and _west.</summary>
     public class Graphic_Multi : Graphic
     {
         public Texture2D[] textures;
@@ -223,10 +203,6 @@ namespace Verse
             {
                 graphic = (Graphic)Activator.CreateInstance(graphicClass);
                 graphic.path = path;
-                graphic.shader = shader;
-                graphic.drawSize = drawSize;
-                graphic.color = color;
-                graphic.colorTwo = colorTwo;
                 graphic.Init();
                 graphics[(graphicClass, path)] = graphic;
             }
