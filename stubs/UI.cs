@@ -45,6 +45,7 @@ namespace Verse
 
         public void Add(Window window)
         {
+            if (window is FloatMenu) Windows.RemoveAll(w => w is FloatMenu);
             Windows.Add(window);
             window.Draw();
         }
