@@ -52,8 +52,8 @@ namespace PelleVex
                 resurrectionStarted = true;
                 // Position and map are read before Destroy, since a destroyed thing no longer has
                 // a map.
-                IntVec3 pos = parent.Position;
-                Map map = parent.Map;
+                IntVec3 pos = parent.PositionHeld;
+                Map map = parent.MapHeld;
                 parent.Destroy();
 
                 // Сохраняем все "Crown of Evolution" hediff перед полным воскрешением

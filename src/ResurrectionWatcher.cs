@@ -7,6 +7,7 @@
  * are static and never saved.
  */
 using System.Collections.Generic;
+using System.Linq;
 using HarmonyLib;
 using RimWorld;
 using Verse;
@@ -68,15 +69,17 @@ namespace PelleVex
             {
                 int pawnID = entry.Key;
                 Corpse corpse = null;
-                foreach (Thing thing in __instance.listerThings.ThingsInGroup(ThingRequestGroup.Corpse))
+                foreach (Thing thing in Find.Maps.SelectMany(m => m.listerThings.ThingsInGroup(ThingRequestGroup.Corpse)))
                 {
                     Corpse c = thing as Corpse;
                     if (c != null && c.InnerPawn != null && c.InnerPawn.thingIDNumber == pawnID) { corpse = c; break; }
                 }
                 
-                // If the corpse is no longer found among this map's corpses, its timer is dropped.
+                // If the corpse is no longer found among the maps' corpses, its timer is dropped.
                 // If the corpse turns up again still crowned, a new timer starts from zero.
                 if (corpse == null || corpse.Destroyed) { removeList.Add(pawnID); continue; }
+                // A corpse on another map is revived when that map ticks.
+                if (corpse.Map != __instance) continue;
                 if (Find.TickManager.TicksGame - entry.Value >= RESURRECTION_DELAY)
                 {
                     Pawn pawn = corpse.InnerPawn;

@@ -1,7 +1,8 @@
 /*
- * Mod entry class that shows one settings checkbox, keepImplants, and writes its value when
- * settings are saved.
+ * Mod entry class that shows one settings checkbox, keepImplants, writes its value when settings
+ * are saved and reads it back when the mod loads.
  */
+using System.IO;
 using Verse;
 using UnityEngine;
 
@@ -19,7 +20,15 @@ namespace PelleVex
         public TrueImmortalityMod(ModContentPack content) : base(content)
         {
             Instance = this;
+            if (File.Exists(SettingsFile))
+            {
+                Scribe.loader.InitLoading(SettingsFile);
+                Scribe_Values.Look(ref keepImplants, "keepImplants", false, false);
+                Scribe.loader.FinalizeLoading();
+            }
         }
+
+        private string SettingsFile => Path.Combine(GenFilePaths.ConfigFolderPath, $"Mod_{Content.PackageId}_{GetType().Name}.xml");
 
         public override void DoSettingsWindowContents(Rect inRect)
         {
@@ -40,9 +49,11 @@ namespace PelleVex
         public override void WriteSettings()
         {
             base.WriteSettings();
+            Scribe.saver.InitSaving(SettingsFile, "SettingsBlock");
             // Stored under the key keepImplants, with false as the default.
             Scribe_Values.Look(ref keepImplants,
                 "keepImplants", false, false);
+            Scribe.saver.FinalizeSaving();
         }
     }
 }

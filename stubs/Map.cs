@@ -44,10 +44,12 @@ namespace Verse
         public void DoSingleTick()
         {
             TicksGame++;
-            Map map = Find.CurrentMap;
-            foreach (Thing t in map.listerThings.AllThings.ToList())
-                if (t.Spawned && t.def.tickerType == TickerType.Normal) t.Tick();
-            map.MapPostTick();
+            foreach (Map map in Find.Maps.ToList())
+            {
+                foreach (Thing t in map.listerThings.AllThings.ToList())
+                    if (t.Spawned && t.def.tickerType == TickerType.Normal) t.Tick();
+                map.MapPostTick();
+            }
         }
     }
 
@@ -55,11 +57,12 @@ namespace Verse
     {
         public static TickManager TickManager = new TickManager();
         public static Map CurrentMap = new Map();
+        public static List<Map> Maps = new List<Map> { CurrentMap };
         public static WindowStack WindowStack = new WindowStack();
         public static void NewGame()
         {
             TickManager = new TickManager();
-            CurrentMap = new Map();
+            Maps = new List<Map> { (CurrentMap = new Map()) };
             WindowStack = new WindowStack();
         }
     }

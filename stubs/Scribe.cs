@@ -18,25 +18,8 @@ namespace Verse
     {
         public static LoadSaveMode mode;
         internal static XElement curParent;
-
-        public static void InitSaving(string rootElementName)
-        {
-            mode = LoadSaveMode.Saving;
-            curParent = new XElement(rootElementName);
-        }
-
-        public static void FinalizeSaving(string filePath)
-        {
-            curParent.Save(filePath);
-            mode = LoadSaveMode.Inactive;
-            curParent = null;
-        }
-
-        public static void InitLoading(string filePath)
-        {
-            curParent = XElement.Load(filePath);
-            mode = LoadSaveMode.LoadingVars;
-        }
+        public static ScribeSaver saver = new ScribeSaver();
+        public static ScribeLoader loader = new ScribeLoader();
 
         internal static void Expose(XElement node, IExposable obj)
         {
@@ -59,6 +42,20 @@ namespace Verse
             Expose(node, obj);
             return obj;
         }
+    }
+
+    public class ScribeSaver
+    {
+        private string filePath;
+
+        public void InitSaving(string filePath, string documentElementName) { this.filePath = filePath; Scribe.mode = LoadSaveMode.Saving; Scribe.curParent = new XElement(documentElementName); }
+        public void FinalizeSaving() { Scribe.curParent.Save(filePath); Scribe.loader.FinalizeLoading(); }
+    }
+
+    public class ScribeLoader
+    {
+        public void InitLoading(string filePath) { Scribe.curParent = XElement.Load(filePath); Scribe.mode = LoadSaveMode.LoadingVars; }
+        public void FinalizeLoading() { Scribe.mode = LoadSaveMode.Inactive; Scribe.curParent = null; }
     }
 
     public static class Scribe_Values
@@ -127,9 +124,9 @@ namespace Verse
     {
         public static void SaveGame(string fileName)
         {
-            Scribe.InitSaving("savegame");
+            Scribe.saver.InitSaving(fileName, "savegame");
             ExposeGame();
-            Scribe.FinalizeSaving(fileName);
+            Scribe.saver.FinalizeSaving();
         }
 
         public static void LoadGame(string fileName)
@@ -137,11 +134,11 @@ namespace Verse
             Find.NewGame();
             LongEventHandler.QueueLongEvent(() =>
             {
-                Scribe.InitLoading(fileName);
+                Scribe.loader.InitLoading(fileName);
                 List<Thing> things = ExposeGame();
                 Scribe.mode = LoadSaveMode.PostLoadInit;
                 ExposeGame(things);
-                Scribe.mode = LoadSaveMode.Inactive;
+                Scribe.loader.FinalizeLoading();
                 foreach (Thing thing in things) GenSpawn.Spawn(thing, thing.Position, Find.CurrentMap, true);
             });
         }

@@ -42,6 +42,8 @@ namespace Verse
 
         public IntVec3 Position { get => position; set => position = value; }
         public Map Map => map;
+        public IntVec3 PositionHeld => position;
+        public Map MapHeld => map;
         public bool Spawned => map != null;
         public bool Destroyed => destroyed;
         public IntVec3 InteractionCell => position + def.interactionCellOffset;

@@ -78,9 +78,7 @@ namespace Verse
 
         public override void PreClose()
         {
-            Scribe.InitSaving("SettingsBlock");
             mod.WriteSettings();
-            Scribe.FinalizeSaving(Path.Combine(GenFilePaths.ConfigFolderPath, $"Mod_{mod.Content.PackageId}_{mod.GetType().Name}.xml"));
         }
     }
 

@@ -14,27 +14,18 @@ namespace Tests
         private static int HeldPawn() => Things(Piece).Single().TryGetComp<CompFleshPiece>().SavedPawnID;
 
         [Fact]
-        public void CrownedCorpseIsRevivedWhereItLay()
+        public void CrownedCorpseIsRevivedWhereItLayOnTimeKeepingImplantsOnlyWhenSet()
         {
-            Pawn ann = Crowned("Ann", 7, 8, "Neurocalculator");
-            ann.Kill(null);
-            Tick(2600);
-            Assert.Equal(new IntVec3(7, 0, 8), ann.Position);
-            Assert.Equal(Crown, Assert.Single(ann.health.hediffSet.hediffs).def.defName);
-            Assert.True(!ann.Dead && ann.Spawned && Things("Corpse_Human").Count == 0);
-            Assert.Contains("Ann воскрес(ла) благодаря 'венцу эволюции'!", Messages.Recent);
-        }
-
-        [Fact]
-        public void RevivalWaitsFromFirstSightingKeepsImplantsOnlyWhenSetAndCheersColonists()
-        {
+            Find.Maps.Add(new Map());
             Pawn bob = Colonist("Bob", 1, 1);
             Pawn ann = Crowned("Ann", 5, 5, "Neurocalculator");
             ann.Kill(null);
             Tick(2579);
             Assert.True(ann.Dead);
             Tick(1);
-            Assert.False(ann.Dead || Has(ann, "Neurocalculator"));
+            Assert.True(ann.Spawned && ann.Position == new IntVec3(5, 0, 5) && Things("Corpse_Human").Count == 0);
+            Assert.Equal(Crown, Assert.Single(ann.health.hediffSet.hediffs).def.defName);
+            Assert.Contains("Ann воскрес(ла) благодаря 'венцу эволюции'!", Messages.Recent);
 
             TrueImmortalityMod.Instance.keepImplants = true;
             Pawn cid = Crowned("Cid", 6, 6, "Neurocalculator");

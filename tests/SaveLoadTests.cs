@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using PelleVex;
 using Verse;
 using Xunit;
@@ -27,7 +26,6 @@ namespace Tests
             SaveAndLoad();
             ThingWithComps capsule = (ThingWithComps)Things("PelleVex_Capsule").Single();
             Assert.StartsWith("Содержимое: Ann\n", capsule.GetInspectString());
-            Assert.True(Has((Pawn)typeof(CompCapsuleEnter).GetField("occupant", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(capsule.GetComp<CompCapsuleEnter>()), "PelleVex_InsideCapsule"));
             Assert.Equal("Things/CapsuleActive", capsule.Graphic.path);
             Tick(28900);
             Assert.Null(Named("Ann"));

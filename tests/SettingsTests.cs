@@ -26,6 +26,7 @@ namespace Tests
 
             XElement saved = XElement.Load(Path.Combine(config, "Mod_PelleVex.TrueImmortality_TrueImmortalityMod.xml"));
             Assert.Equal("True", saved.Element("keepImplants").Value);
+            Assert.True(new TrueImmortalityMod(mod.Content).keepImplants);
         }
     }
 }
