@@ -49,7 +49,7 @@ namespace Verse
         private string filePath;
 
         public void InitSaving(string filePath, string documentElementName) { this.filePath = filePath; Scribe.mode = LoadSaveMode.Saving; Scribe.curParent = new XElement(documentElementName); }
-        public void FinalizeSaving() { Scribe.curParent.Save(filePath); Scribe.loader.FinalizeLoading(); }
+        public void FinalizeSaving() { Scribe.curParent.Save(filePath); Scribe.mode = LoadSaveMode.Inactive; Scribe.curParent = null; }
     }
 
     public class ScribeLoader

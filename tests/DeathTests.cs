@@ -23,7 +23,7 @@ namespace Tests
             Tick(2579);
             Assert.True(ann.Dead);
             Tick(1);
-            Assert.True(ann.Spawned && ann.Position == new IntVec3(5, 0, 5) && Things("Corpse_Human").Count == 0);
+            Assert.True(!ann.Dead && ann.Spawned && ann.Position == new IntVec3(5, 0, 5) && Things("Corpse_Human").Count == 0);
             Assert.Equal(Crown, Assert.Single(ann.health.hediffSet.hediffs).def.defName);
             Assert.Contains("Ann воскрес(ла) благодаря 'венцу эволюции'!", Messages.Recent);
 
