@@ -285,13 +285,12 @@ namespace PelleVex
             List<FloatMenuOption> options = new List<FloatMenuOption>();
             foreach (Pawn p in parent.Map.mapPawns.FreeColonists)
             {
-                Pawn candidate = p;
-                if (CanEnter(candidate))
+                if (CanEnter(p))
                 {
-                    options.Add(new FloatMenuOption(candidate.NameShortColored, delegate
+                    options.Add(new FloatMenuOption(p.NameShortColored, delegate
                     {
                         Job job = JobMaker.MakeJob(DefDatabase<JobDef>.GetNamed("PelleVex_EnterCapsule"), parent);
-                        candidate.jobs.TryTakeOrderedJob(job);
+                        p.jobs.TryTakeOrderedJob(job);
                     }));
                 }
             }
