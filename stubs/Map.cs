@@ -62,7 +62,8 @@ namespace Verse
         public static void NewGame()
         {
             TickManager = new TickManager();
-            Maps = new List<Map> { (CurrentMap = new Map()) };
+            CurrentMap = new Map();
+            Maps = new List<Map> { CurrentMap };
             WindowStack = new WindowStack();
         }
     }
